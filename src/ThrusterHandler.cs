@@ -1,5 +1,8 @@
 using UnityEngine;
 
+// Место потока на ранце: от него зависит, при каком движении поток включается.
+public enum ThrusterRole { Back, Front, Left, Right, Bottom, Top }
+
 [System.Serializable]
 public class Thruster
 {
