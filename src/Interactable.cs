@@ -192,6 +192,9 @@ public abstract class Interactable : MonoBehaviour
         // player.
         SetIgnoreOwner(true);
         IsHeld = true;
+
+        ItemInteractionAudio itemAudio = GetComponent<ItemInteractionAudio>();
+        if (itemAudio != null) itemAudio.PlayUse();
     }
 
     protected void EndHold()

@@ -1,0 +1,56 @@
+using UnityEngine;
+using Xunit;
+
+public class GeneratorTests
+{
+    static void Refuel(string canister, Generator generator)
+    {
+        GameObject.Find(canister).transform.position = generator.transform.position + Vector3.up * 1.5f;
+        Host.Run(1f);
+    }
+
+    [Fact]
+    public void FuelStartsEachGeneratorOnceAndTheFourthCompletesTheQuest()
+    {
+        Play.Level();
+        using var log = new Log();
+        var quest = Play.Find<TMPro.TMP_Text>("Quest");
+        bool complete = false;
+        Object.FindObjectOfType<GeneratorGameManager>().onComplite.AddListener(() => complete = true);
+        for (int i = 1; i <= 4; i++)
+        {
+            var generator = Play.Find<Generator>($"Generator {i}");
+            Refuel($"Fuel Canister {i}", generator);
+            Assert.Null(GameObject.Find($"Fuel Canister {i}"));
+            Assert.True(generator.IsActive);
+            var green = generator.transform.Find("Green Button").GetComponent<InteractiveButton>();
+            var red = generator.transform.Find("Red Button").GetComponent<InteractiveButton>();
+            Assert.True(green.IsLit);
+            Assert.False(red.IsLit);
+            Assert.Equal("Генератор работает", green.firstHintText);
+            Assert.Equal("Генератор работает. Отключение невозможно", red.firstHintText);
+            var fence = new MaterialPropertyBlock();
+            generator.transform.Find("Fence").GetComponent<MeshRenderer>().GetPropertyBlock(fence, 0);
+            Assert.Equal(new Color(0.3f, 1f, 0.6f), fence.GetColor(Shader.PropertyToID("_BaseColor")));
+            Assert.Equal(i == 3 || i == 4, StormController.Instance.IsStormActive);
+            Assert.Equal(i == 4, complete);
+            if (i < 4) Assert.Equal($"Активированно генераторов: {i}/4", quest.text);
+        }
+        Assert.StartsWith("Сообщение об эвакуации дошло", quest.text);
+        Assert.NotNull(GameObject.Find("Green Lantern"));
+        Assert.Equal(4, log.Count("Activation Sound plays Generator Start"));
+        Assert.Equal(4, log.Count("Running Sound plays Generator Loop"));
+        Assert.True(log.Lines.FindIndex(l => l.Contains("Generator Start")) < log.Lines.FindIndex(l => l.Contains("Generator Loop")));
+    }
+
+    [Fact]
+    public void AStartedGeneratorLeavesASecondCanisterAlone()
+    {
+        Play.Level();
+        var generator = Play.Find<Generator>("Generator 1");
+        Refuel("Fuel Canister 1", generator);
+        Refuel("Fuel Canister 2", generator);
+        Assert.NotNull(GameObject.Find("Fuel Canister 2"));
+        Assert.Equal("Активированно генераторов: 1/4", Play.Find<TMPro.TMP_Text>("Quest").text);
+    }
+}

@@ -1,0 +1,43 @@
+using UnityEngine;
+using Xunit;
+
+public class PlayerTests
+{
+    static float Stamina(PlayerController player) => Play.Get<FillableVar>(player, "currentStamina").Value;
+
+    [Fact]
+    public void WalksSprintsCrouchesJumpsAndLooks()
+    {
+        Play.Level();
+        PlayerController player = Object.FindObjectOfType<PlayerController>();
+        var body = player.GetComponent<CharacterController>();
+
+        Play.Hold(1f, KeyCode.W);
+        Assert.InRange(player.transform.position.z, 4.8f, 5.2f);
+
+        float z = player.transform.position.z;
+        Play.Hold(1f, KeyCode.S, KeyCode.LeftShift);
+        Assert.InRange(z - player.transform.position.z, 8.3f, 8.7f);
+        Assert.InRange(Stamina(player), 84f, 86f);
+
+        z = player.transform.position.z;
+        Play.Hold(1f, KeyCode.W, KeyCode.LeftControl);
+        Assert.Equal(1f, body.height);
+        Assert.InRange(player.transform.position.z - z, 2f, 2.6f);
+        Host.Run(0.5f);
+        Assert.Equal(2f, body.height);
+
+        Host.Run(2f);
+        Play.Hold(0.3f, KeyCode.Space);
+        Assert.True(player.transform.position.y > 1.5f);
+        Assert.InRange(Stamina(player), 79f, 82f);
+
+        Play.Mouse(90f, -100f);
+        Assert.InRange(player.transform.forward.x, 0.99f, 1.01f);
+        Assert.Equal(85f, player.playerCamera.localRotation.eulerAngles.x, 1);
+
+        Assert.Equal(CursorLockMode.Locked, Cursor.lockState);
+        Play.Hold(0f, KeyCode.Escape);
+        Assert.Equal(CursorLockMode.None, Cursor.lockState);
+    }
+}
