@@ -53,4 +53,39 @@ public class GeneratorTests
         Assert.NotNull(GameObject.Find("Fuel Canister 2"));
         Assert.Equal("Активированно генераторов: 1/4", Play.Find<TMPro.TMP_Text>("Quest").text);
     }
+
+    [Fact]
+    public void TheStormBlowsHurtsAndDarkensUntilItIsDisabled()
+    {
+        Play.Level();
+        for (int i = 1; i <= 3; i++) Refuel($"Fuel Canister {i}", Play.Find<Generator>($"Generator {i}"));
+        CanvasGroup warning = Play.Find<CanvasGroup>("Storm Warning");
+        Assert.Equal(1f, warning.alpha, 1);
+        Transform player = Object.FindObjectOfType<PlayerController>().transform;
+        OxygenHpController oxygen = OxygenHpController.Instance;
+        oxygen.hp.Value = 10.5f;
+        Vector3 standing = player.position;
+        Rigidbody spare = Play.Find<Rigidbody>("Spare Ballon");
+        spare.transform.position += Vector3.up * 5f;
+        float spareX = spare.transform.position.x;
+        Host.Run(5f);
+        Assert.Equal(0f, warning.alpha);
+        Assert.InRange(player.position.x - standing.x, 2.9f, 3.1f);
+        Assert.Equal(standing.z, player.position.z, 2);
+        Assert.True(spare.transform.position.x - spareX > 0.2f);
+        Assert.Equal(10f, oxygen.hp.Value, 3);
+        Assert.True(RenderSettings.fog);
+        Assert.True(RenderSettings.fogDensity > 0.015f);
+        Light sun = Play.Find<Light>("Directional Light");
+        AudioSource embient = Play.Find<AudioSource>("Embient");
+        Assert.InRange(sun.intensity, 0.7f, 0.8f);
+        Assert.Equal(0.25f, embient.volume, 3);
+
+        StormController.Instance.enabled = false;
+        Assert.False(RenderSettings.fog);
+        Assert.Equal(0.002f, RenderSettings.fogDensity);
+        Assert.Equal(1f, sun.intensity);
+        Assert.Equal(0.5f, embient.volume);
+        Assert.Equal(Vector3.zero, StormController.Instance.WindVelocity);
+    }
 }

@@ -68,4 +68,32 @@ public class OxygenTests
         Assert.InRange(spare.GetValue(), 89.9f, 90f);
         Assert.Equal(1, log.Count("plays Oxygen_Cylinder_Swap"));
     }
+
+    [Fact]
+    public void WaterHurtsSplashesOnceAndBlendsInTheUnderwaterLookUntilLeft()
+    {
+        Play.Level();
+        OxygenHpController oxygen = OxygenHpController.Instance;
+        var cameraData = Object.FindObjectOfType<UnityEngine.Rendering.Universal.UniversalAdditionalCameraData>();
+        using var log = new Log();
+        Play.Hold(2.6f, KeyCode.D);
+        Host.Run(1f);
+        Assert.InRange(oxygen.hp.Value, 92f, 96f);
+        Assert.True(oxygen.deadWarning.alpha > 0.9f);
+        Assert.Equal(1, log.Count("Water Entry Splash plays Water Splash"));
+        Assert.Equal(0.32f, Play.Find<AudioSource>("Underwater Ambience").volume, 3);
+        Assert.Equal(1f, Play.Find<UnityEngine.Rendering.Volume>("Immersion Post Processing").weight, 3);
+        Assert.True(cameraData.renderPostProcessing);
+        Assert.Equal(UnityEngine.Rendering.Universal.CameraOverrideOption.On, cameraData.requiresDepthOption);
+
+        Play.Hold(2f, KeyCode.A);
+        float hp = oxygen.hp.Value;
+        Host.Run(1f);
+        Assert.Equal(hp, oxygen.hp.Value);
+        Assert.Equal(0f, oxygen.deadWarning.alpha);
+        Assert.False(Play.Find<AudioSource>("Underwater Ambience").isPlaying);
+        Assert.Equal(0f, Play.Find<UnityEngine.Rendering.Volume>("Immersion Post Processing").weight);
+        Assert.False(cameraData.renderPostProcessing);
+        Assert.Equal(1, log.Count("Water Entry Splash plays Water Splash"));
+    }
 }
