@@ -34,9 +34,9 @@ public class AudioController : MonoBehaviour
     }
     public void SetSoundLevel()
     {
-        onScrollChange?.Invoke();
         audioMixer.SetFloat(soundGroupName, GetRealSoundLevel(scrollbar.value));
         PlayerPrefs.SetFloat(soundGroupName, scrollbar.value);
+        onScrollChange?.Invoke();
     }
 
     /// <summary>

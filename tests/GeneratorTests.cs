@@ -88,4 +88,56 @@ public class GeneratorTests
         Assert.Equal(0.5f, embient.volume);
         Assert.Equal(Vector3.zero, StormController.Instance.WindVelocity);
     }
+
+    [Fact]
+    public void WalkingIntoTheExitAfterTheFourthGeneratorFliesTheShipAwayThenShowsTheWin()
+    {
+        Play.Level();
+        for (int i = 1; i <= 4; i++) Refuel($"Fuel Canister {i}", Play.Find<Generator>($"Generator {i}"));
+        PlayerController player = Object.FindObjectOfType<PlayerController>();
+        Camera camera = player.GetComponentInChildren<Camera>();
+        Transform ship = GameObject.Find("Ship").transform;
+        Vector3 shipStart = ship.position;
+        using var log = new Log();
+        player.transform.position = new Vector3(6f, 1f, 17.5f);
+        Play.Hold(0.5f, KeyCode.S);
+        Assert.False(player.enabled);
+        Assert.Equal(0f, Time.timeScale);
+
+        Host.Run(2.3f);
+        Assert.Equal(55f, camera.fieldOfView);
+        Assert.True(Vector3.Distance(camera.transform.position, ship.position) > 25f);
+        Assert.NotNull(GameObject.Find("Departure plasma jet"));
+        Assert.Equal(1, log.Count("Ship engine ignition plays Engine_Start"));
+        Assert.Equal(2, log.Count("Ship engine loop plays Engine_Loop"));
+
+        Host.Run(5f);
+        Assert.True(ship.position.z > shipStart.z + 12f);
+        Assert.Equal(1, log.Count("Ship flyaway plays Ship_Flyaway"));
+        Assert.Equal("", CanvasController.Instance.GetActiveCanvas());
+        Host.Run(3.5f);
+        Assert.True(ship.position.y > shipStart.y + 400f);
+        Assert.Equal("Win", CanvasController.Instance.GetActiveCanvas());
+        Assert.True(Cursor.visible);
+        Assert.Equal(CursorLockMode.None, Cursor.lockState);
+        Assert.Equal(0f, Time.timeScale);
+        Assert.False(player.enabled);
+
+        CanvasController.Instance.Win();
+        Host.Run(1f);
+        Assert.Equal("Win", CanvasController.Instance.GetActiveCanvas());
+        Assert.Equal(1, log.Count("Ship engine ignition plays"));
+    }
+
+    [Fact]
+    public void WithNoShipTheWinShowsAtOnce()
+    {
+        Play.Level();
+        Object.Destroy(GameObject.Find("Ship"));
+        Host.Frame();
+        using var log = new Log();
+        CanvasController.Instance.Win();
+        Assert.Equal("Win", CanvasController.Instance.GetActiveCanvas());
+        Assert.Equal(1, log.Count("Ship departure needs Ship"));
+    }
 }
