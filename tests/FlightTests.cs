@@ -91,4 +91,43 @@ public class FlightTests
         Assert.Equal(1, log.Count("Landing plays Landing"));
         Assert.True(lowest < -0.02f);
     }
+
+    [Fact]
+    public void UnnamedEmittersTakeTheirRoleFromTheirPlace()
+    {
+        Play.Empty();
+        var pack = new GameObject("Pack");
+        pack.SetActive(false);
+        foreach (Vector3 place in new[] { Vector3.back, Vector3.forward, Vector3.left, Vector3.right, Vector3.down, Vector3.up })
+        {
+            var nozzle = new GameObject("Nozzle");
+            nozzle.transform.SetParent(pack.transform, false);
+            nozzle.transform.localPosition = place;
+            nozzle.AddComponent<ParticleSystem>();
+        }
+        ThrusterController thrusters = pack.AddComponent<ThrusterController>();
+        pack.SetActive(true);
+        Assert.Equal(new[] { ThrusterRole.Back, ThrusterRole.Front, ThrusterRole.Left, ThrusterRole.Right, ThrusterRole.Bottom, ThrusterRole.Top },
+            thrusters.thrusters.Select(t => t.role));
+    }
+
+    [Fact]
+    public void ASharpTurnInFlightFiresTheSideThrusterAndSpaceWinsOverControl()
+    {
+        Play.Level();
+        PlayerController player = Object.FindObjectOfType<PlayerController>();
+        Thruster[] thrusters = Object.FindObjectOfType<ThrusterController>().thrusters;
+        Play.Hold(0f, KeyCode.Space);
+        Keys(true, KeyCode.LeftShift);
+        Host.Run(1.5f);
+        Assert.Equal(0f, thrusters[2].particles.emission.rateOverTimeMultiplier);
+        Play.Mouse(5f, 0f);
+        Assert.True(thrusters[2].particles.emission.rateOverTimeMultiplier > 0f);
+        Assert.Equal(0f, thrusters[3].particles.emission.rateOverTimeMultiplier);
+
+        Keys(true, KeyCode.Space, KeyCode.LeftControl);
+        Host.Run(1f);
+        Keys(false, KeyCode.Space, KeyCode.LeftControl, KeyCode.LeftShift);
+        Assert.Equal(4f, player.VerticalVelocity, 2);
+    }
 }

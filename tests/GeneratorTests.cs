@@ -44,10 +44,13 @@ public class GeneratorTests
     }
 
     [Fact]
-    public void AStartedGeneratorLeavesASecondCanisterAlone()
+    public void ReceiversTakeOnlyFuelAndOnlyOnce()
     {
         Play.Level();
         var generator = Play.Find<Generator>("Generator 1");
+        Refuel("Spare Ballon", generator);
+        Assert.False(generator.IsActive);
+        Assert.NotNull(GameObject.Find("Spare Ballon"));
         Refuel("Fuel Canister 1", generator);
         Refuel("Fuel Canister 2", generator);
         Assert.NotNull(GameObject.Find("Fuel Canister 2"));

@@ -73,4 +73,29 @@ public class ItemTests
         Assert.Equal(8, clips.Count);
         for (int i = 1; i < clips.Count; i++) Assert.NotEqual(clips[i - 1], clips[i]);
     }
+
+    [Fact]
+    public void SlowTouchesAreSilentAndOnlyItemsInReachArePickedUp()
+    {
+        Play.Level();
+        using var log = new Log();
+        Play.Find<Rigidbody>("Fuel Canister 1").transform.position += Vector3.up * 0.01f;
+        Host.Run(0.5f);
+        Assert.Equal(0, log.Count("plays Generic_Impact_"));
+
+        PlayerInteractor interactor = Object.FindObjectOfType<PlayerInteractor>();
+        Play.Mouse(0f, -22f);
+        Play.Hold(0.3f, KeyCode.S);
+        Assert.False(interactor.TargetInReach);
+        Input.SetMouseButton(0, true);
+        Host.Frame();
+        Input.SetMouseButton(0, false);
+        Assert.Null(interactor.Held);
+        Assert.False(interactor.Target.IsHeld);
+
+        var button = GameObject.Find("Generator 1").transform.Find("Green Button").GetComponent<InteractiveButton>();
+        button.LookStart(interactor);
+        button.LMB();
+        Assert.False(button.IsHeld);
+    }
 }

@@ -153,4 +153,41 @@ public class MenuTests
         Assert.Equal(1, log.Count("sound 'Nope' is not registered"));
         Assert.Equal(1, log.Count("sound file name is empty"));
     }
+
+    [Fact]
+    public void OpeningTheOpenCanvasClosesItAndNoneOpensDuringTheDeparture()
+    {
+        Play.Level();
+        CanvasController canvases = CanvasController.Instance;
+        canvases.SetActiveCanvas("Settings");
+        Assert.Equal("Settings", canvases.GetActiveCanvas());
+        canvases.SetActiveCanvas("Settings");
+        Assert.Equal("", canvases.GetActiveCanvas());
+        Assert.Equal(1f, Time.timeScale);
+        canvases.SetActiveCanvas("Nowhere");
+        Assert.Equal("", canvases.GetActiveCanvas());
+
+        canvases.Win();
+        canvases.SetActiveCanvas("Pause");
+        Play.Hold(0f, KeyCode.Escape);
+        Assert.Equal("", canvases.GetActiveCanvas());
+        Assert.Equal(0f, Time.timeScale);
+    }
+
+    [Fact]
+    public void AZeroFadeSwitchesTracksAtOnceAndANegativeOneTakesTheDefault()
+    {
+        Play.Level();
+        AudioSource[] sources = Play.Find<MusicManager>("Music").GetComponents<AudioSource>();
+        MusicManager.PlayMusic("Storm Theme", 0f);
+        AudioSource storm = Array.Find(sources, s => s.clip.name == "Storm Theme");
+        Assert.Equal(1f, storm.volume);
+        Assert.Single(sources, s => s.isPlaying);
+
+        MusicManager.PlayMusic("Main Theme", -1f);
+        Host.Run(0.5f);
+        Assert.Equal(0.5f, storm.volume, 1);
+        Host.Run(0.6f);
+        Assert.False(storm.isPlaying);
+    }
 }

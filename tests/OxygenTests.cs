@@ -96,4 +96,32 @@ public class OxygenTests
         Assert.False(cameraData.renderPostProcessing);
         Assert.Equal(1, log.Count("Water Entry Splash plays Water Splash"));
     }
+
+    [Theory]
+    [InlineData(40f, 100f, 150f, 150f, 100f, 40f)]
+    [InlineData(100f, 40f, 150f, 100f, 150f, 40f)]
+    [InlineData(100f, 100f, 150f, 150f, 100f, 100f)]
+    [InlineData(100f, 120f, 50f, 100f, 50f, 120f)]
+    public void SwapPutsTheSparesOxygenIntoTheEmptierTankOrElseTheSecond(float first, float second, float spare,
+        float firstAfter, float secondAfter, float spareAfter)
+    {
+        Play.Level();
+        Ballon target = Play.Find<Ballon>("Spare Ballon");
+        First.SetValue(first);
+        Second.SetValue(second);
+        target.SetValue(spare);
+        OxygenHpController.Instance.ChangeBallon(target);
+        Assert.Equal(new[] { firstAfter, secondAfter, spareAfter }, new[] { First.GetValue(), Second.GetValue(), target.GetValue() });
+    }
+
+    [Fact]
+    public void OneEmptyTankLeavesTheWholeCostToTheOther()
+    {
+        Play.Level();
+        First.SetValue(0);
+        Second.SetValue(100);
+        Host.Run(1f);
+        Assert.Equal(0f, First.GetValue());
+        Assert.InRange(Second.GetValue(), 98.9f, 99.1f);
+    }
 }

@@ -40,4 +40,52 @@ public class PlayerTests
         Play.Hold(0f, KeyCode.Escape);
         Assert.Equal(CursorLockMode.None, Cursor.lockState);
     }
+
+    [Fact]
+    public void SprintAndJumpNeedEnoughStaminaWhichRefillsAfterADelay()
+    {
+        Play.Level();
+        PlayerController player = Object.FindObjectOfType<PlayerController>();
+        FillableVar stamina = Play.Get<FillableVar>(player, "currentStamina");
+        stamina.Value = 15f;
+        Play.Hold(0.5f, KeyCode.Space);
+        Assert.Equal(1f, player.transform.position.y, 2);
+
+        stamina.Value = 5f;
+        Input.SetKey(KeyCode.S, true);
+        Input.SetKey(KeyCode.LeftShift, true);
+        Host.Frame();
+        Assert.False(player.IsSprinting);
+        Host.Run(0.25f);
+        Assert.True(player.IsSprinting);
+        Host.Run(1f);
+        Assert.False(player.IsSprinting);
+        Assert.Equal(0f, stamina.Value);
+        Input.SetKey(KeyCode.S, false);
+        Input.SetKey(KeyCode.LeftShift, false);
+        Host.Run(0.6f);
+        Assert.Equal(0f, stamina.Value);
+        Host.Run(1f);
+        Assert.InRange(stamina.Value, 20f, 25f);
+    }
+
+    [Fact]
+    public void CrouchIsKeptUnderALowCeiling()
+    {
+        Play.Level();
+        PlayerController player = Object.FindObjectOfType<PlayerController>();
+        var body = player.GetComponent<CharacterController>();
+        player.transform.position = new Vector3(-10f, 1f, 5f);
+        Play.Hold(2f, KeyCode.W, KeyCode.LeftControl);
+        Host.Run(1f);
+        Assert.True(player.IsCrouching);
+        Assert.Equal(1f, body.height);
+        Play.Hold(0.3f, KeyCode.Space);
+        Assert.Equal(1f, player.transform.position.y, 1);
+
+        Play.Hold(2f, KeyCode.S);
+        Host.Run(1f);
+        Assert.False(player.IsCrouching);
+        Assert.Equal(2f, body.height);
+    }
 }

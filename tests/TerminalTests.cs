@@ -37,4 +37,28 @@ public class TerminalTests
         Assert.Equal(1f, Time.timeScale);
         Assert.False(canvases.blockChange);
     }
+
+    [Fact]
+    public void DisablingTheTerminalEndsItAtOnceAndWithoutACanvasControllerNothingPauses()
+    {
+        Level.Load();
+        Host.Frame();
+        TerminalText intro = Object.FindObjectOfType<TerminalText>();
+        Assert.Equal(0f, Time.timeScale);
+        intro.enabled = false;
+        Assert.False(intro.gameObject.activeSelf);
+        Assert.Equal(1f, Time.timeScale);
+        Assert.False(CanvasController.Instance.blockChange);
+
+        Play.Empty();
+        using var log = new Log();
+        var terminal = new GameObject("Terminal").AddComponent<TerminalText>();
+        bool finished = false;
+        terminal.onFinish.AddListener(() => finished = true);
+        Host.Frame();
+        Assert.Equal(1, log.Count("TerminalText requires a CanvasController"));
+        Assert.Equal(1f, Time.timeScale);
+        terminal.enabled = false;
+        Assert.False(finished);
+    }
 }

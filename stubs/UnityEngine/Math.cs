@@ -18,16 +18,10 @@ namespace UnityEngine
 
         public static Vector2 operator +(Vector2 a, Vector2 b) => new Vector2(a.x + b.x, a.y + b.y);
         public static Vector2 operator -(Vector2 a, Vector2 b) => new Vector2(a.x - b.x, a.y - b.y);
-        public static Vector2 operator -(Vector2 a) => new Vector2(-a.x, -a.y);
         public static Vector2 operator *(Vector2 a, float d) => new Vector2(a.x * d, a.y * d);
-        public static Vector2 operator *(float d, Vector2 a) => new Vector2(a.x * d, a.y * d);
-        public static Vector2 operator /(Vector2 a, float d) => new Vector2(a.x / d, a.y / d);
 
         public static implicit operator Vector3(Vector2 v) => new Vector3(v.x, v.y, 0f);
         public static implicit operator Vector2(Vector3 v) => new Vector2(v.x, v.y);
-
-        public override string ToString() =>
-            string.Format(CultureInfo.InvariantCulture, "({0:F2}, {1:F2})", Vector3.Round2(x), Vector3.Round2(y));
     }
 
     public struct Vector3
@@ -35,7 +29,6 @@ namespace UnityEngine
         public float x, y, z;
 
         public Vector3(float x, float y, float z) { this.x = x; this.y = y; this.z = z; }
-        public Vector3(float x, float y) { this.x = x; this.y = y; z = 0f; }
 
         public float this[int i]
         {
@@ -115,7 +108,7 @@ namespace UnityEngine
         public static Vector3 ProjectOnPlane(Vector3 v, Vector3 planeNormal)
         {
             float sq = Dot(planeNormal, planeNormal);
-            if (sq < Mathf.Epsilon) return v;
+            if (sq < float.Epsilon) return v;
             return v - planeNormal * (Dot(v, planeNormal) / sq);
         }
 
@@ -159,8 +152,6 @@ namespace UnityEngine
 
         public static Quaternion Euler(float x, float y, float z) =>
             AngleAxis(y, Vector3.up) * AngleAxis(x, Vector3.right) * AngleAxis(z, Vector3.forward);
-
-        public static Quaternion Euler(Vector3 euler) => Euler(euler.x, euler.y, euler.z);
 
         public Vector3 eulerAngles
         {
@@ -206,7 +197,7 @@ namespace UnityEngine
             return new Quaternion(q.x / m, q.y / m, q.z / m, q.w / m);
         }
 
-        public static float Dot(Quaternion a, Quaternion b) => a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w;
+        static float Dot(Quaternion a, Quaternion b) => a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w;
 
         public static Quaternion Inverse(Quaternion q)
         {
@@ -228,8 +219,6 @@ namespace UnityEngine
             Vector3 u = Vector3.Cross(f, r);
             return FromBasis(r, u, f);
         }
-
-        public static Quaternion LookRotation(Vector3 forward) => LookRotation(forward, Vector3.up);
 
         static Quaternion FromBasis(Vector3 r, Vector3 u, Vector3 f)
         {
@@ -315,9 +304,6 @@ namespace UnityEngine
             Vector3 t = Vector3.Cross(u, v) * 2f;
             return v + t * q.w + Vector3.Cross(u, t);
         }
-
-        public override string ToString() =>
-            string.Format(CultureInfo.InvariantCulture, "({0:F5}, {1:F5}, {2:F5}, {3:F5})", x, y, z, w);
     }
 
     public static class Mathf
@@ -325,10 +311,8 @@ namespace UnityEngine
         public const float PI = (float)Math.PI;
         public const float Deg2Rad = PI / 180f;
         public const float Rad2Deg = 180f / PI;
-        public const float Epsilon = float.Epsilon;
 
         public static float Abs(float f) => Math.Abs(f);
-        public static int Abs(int v) => Math.Abs(v);
         public static float Sqrt(float f) => (float)Math.Sqrt(f);
         public static float Exp(float p) => (float)Math.Exp(p);
         public static float Log10(float f) => (float)Math.Log10(f);
@@ -433,9 +417,6 @@ namespace UnityEngine
             return new Color(a.r + (b.r - a.r) * t, a.g + (b.g - a.g) * t,
                 a.b + (b.b - a.b) * t, a.a + (b.a - a.a) * t);
         }
-
-        public override string ToString() =>
-            string.Format(CultureInfo.InvariantCulture, "RGBA({0:F3}, {1:F3}, {2:F3}, {3:F3})", r, g, b, a);
     }
 
     public struct Color32
@@ -485,20 +466,6 @@ namespace UnityEngine
             Encapsulate(bounds.min);
             Encapsulate(bounds.max);
         }
-
-        public bool Contains(Vector3 point)
-        {
-            Vector3 lo = min, hi = max;
-            return point.x >= lo.x && point.x <= hi.x && point.y >= lo.y && point.y <= hi.y
-                && point.z >= lo.z && point.z <= hi.z;
-        }
-
-        public bool Intersects(Bounds bounds)
-        {
-            Vector3 lo = min, hi = max, blo = bounds.min, bhi = bounds.max;
-            return lo.x <= bhi.x && hi.x >= blo.x && lo.y <= bhi.y && hi.y >= blo.y
-                && lo.z <= bhi.z && hi.z >= blo.z;
-        }
     }
 
     public static class Random
@@ -545,19 +512,11 @@ namespace UnityEngine
     {
         Keyframe[] m_keys;
 
-        public AnimationCurve(params Keyframe[] keys) { this.keys = keys; }
-
-        public Keyframe[] keys
+        public AnimationCurve(params Keyframe[] keys)
         {
-            get => (Keyframe[])m_keys.Clone();
-            set
-            {
-                m_keys = value != null ? (Keyframe[])value.Clone() : new Keyframe[0];
-                Array.Sort(m_keys, (p, q) => p.time.CompareTo(q.time));
-            }
+            m_keys = (Keyframe[])keys.Clone();
+            Array.Sort(m_keys, (p, q) => p.time.CompareTo(q.time));
         }
-
-        public int length => m_keys.Length;
 
         public float Evaluate(float time)
         {
