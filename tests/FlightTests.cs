@@ -78,6 +78,7 @@ public class FlightTests
         }
         Input.SetKey(KeyCode.W, false);
         Assert.True(highest > 0.01f);
+        Assert.InRange(Play.Find<AudioSource>("Footsteps").volume, 0.25f, 0.27f);
 
         using var log = new Log();
         Host.Run(1f);
