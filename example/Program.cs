@@ -49,21 +49,24 @@ public static class Program
                 Input.SetAxis("Mouse X", 0f);
                 Input.SetAxis("Mouse Y", 0f);
                 break;
-            case "lmb":
-            case "rmb":
-                int button = words[0] == "lmb" ? 0 : 1;
-                Input.SetMouseButton(button, true);
-                Hold(seconds);
-                Input.SetMouseButton(button, false);
-                break;
             default:
-                KeyCode[] keys = words[0].Split('+').Select(k => Enum.Parse<KeyCode>(k, true)).ToArray();
-                foreach (KeyCode key in keys) Input.SetKey(key, true);
+                string[] held = words[0].Split('+');
+                Press(held, true);
                 Hold(seconds);
-                foreach (KeyCode key in keys) Input.SetKey(key, false);
+                Press(held, false);
                 break;
         }
         Host.Frame();
+    }
+
+    // Keys by their KeyCode names; lmb and rmb are the mouse buttons.
+    static void Press(string[] names, bool pressed)
+    {
+        foreach (string name in names)
+        {
+            if (name == "lmb" || name == "rmb") Input.SetMouseButton(name == "lmb" ? 0 : 1, pressed);
+            else Input.SetKey(Enum.Parse<KeyCode>(name, true), pressed);
+        }
     }
 
     static void Hold(float seconds)
