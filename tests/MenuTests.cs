@@ -13,7 +13,7 @@ public class MenuTests
         Play.Level();
         CanvasController canvases = CanvasController.Instance;
         AudioSource footsteps = Play.Find<AudioSource>("Footsteps");
-        AudioSource music = Array.Find(GameObject.Find("Music").GetComponents<AudioSource>(), s => s.clip != null);
+        AudioSource music = Array.Find(Play.Find<MusicManager>("Music").GetComponents<AudioSource>(), s => s.clip != null);
         Play.Hold(0f, KeyCode.Escape);
         Host.Frame();
         Assert.Equal("Pause", canvases.GetActiveCanvas());
