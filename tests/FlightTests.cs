@@ -4,11 +4,6 @@ using Xunit;
 
 public class FlightTests
 {
-    static void Keys(bool pressed, params KeyCode[] keys)
-    {
-        foreach (KeyCode key in keys) Input.SetKey(key, pressed);
-    }
-
     static float Oxygen() => Play.Find<Ballon>("FirstBallon").GetValue() + Play.Find<Ballon>("SecondBallon").GetValue();
 
     [Fact]
@@ -18,13 +13,13 @@ public class FlightTests
         PlayerController player = Object.FindObjectOfType<PlayerController>();
         FlightController flight = player.GetComponent<FlightController>();
         Play.Hold(0f, KeyCode.Space);
-        Keys(true, KeyCode.Space, KeyCode.LeftShift);
+        Play.Press(true, KeyCode.Space, KeyCode.LeftShift);
         Host.Run(1f);
         Assert.True(flight.IsFlying);
         Assert.Equal(4f, player.VerticalVelocity, 2);
 
-        Keys(false, KeyCode.Space);
-        Keys(true, KeyCode.W);
+        Play.Press(false, KeyCode.Space);
+        Play.Press(true, KeyCode.W);
         float oxygen = Oxygen();
         Host.Run(1f);
         Assert.InRange(oxygen - Oxygen(), 9.8f, 10.2f);
@@ -33,13 +28,13 @@ public class FlightTests
         Assert.InRange(flight.CameraPitch, 3.5f, 4f);
         Assert.Equal(flight.CameraPitch, player.playerCamera.localRotation.eulerAngles.x, 1);
 
-        Keys(false, KeyCode.W);
-        Keys(true, KeyCode.D, KeyCode.LeftControl);
+        Play.Press(false, KeyCode.W);
+        Play.Press(true, KeyCode.D, KeyCode.LeftControl);
         Host.Run(0.5f);
         Assert.Equal(-4f, player.VerticalVelocity, 2);
         Assert.True(flight.CameraRoll < -2f);
         Host.Run(3f);
-        Keys(false, KeyCode.D, KeyCode.LeftControl, KeyCode.LeftShift);
+        Play.Press(false, KeyCode.D, KeyCode.LeftControl, KeyCode.LeftShift);
         Assert.False(flight.IsFlying);
         Assert.True(player.GetComponent<CharacterController>().isGrounded);
     }
@@ -70,13 +65,13 @@ public class FlightTests
         Play.Level();
         Transform pivot = GameObject.Find("CameraBobPivot").transform;
         float highest = 0f;
-        Input.SetKey(KeyCode.W, true);
+        Play.Press(true, KeyCode.W);
         for (int frame = 0; frame < 60; frame++)
         {
             Host.Frame();
             highest = Mathf.Max(highest, Mathf.Abs(pivot.localPosition.y));
         }
-        Input.SetKey(KeyCode.W, false);
+        Play.Press(false, KeyCode.W);
         Assert.True(highest > 0.01f);
         Assert.InRange(Play.Find<AudioSource>("Footsteps").volume, 0.25f, 0.27f);
 
@@ -119,16 +114,16 @@ public class FlightTests
         PlayerController player = Object.FindObjectOfType<PlayerController>();
         Thruster[] thrusters = Object.FindObjectOfType<ThrusterController>().thrusters;
         Play.Hold(0f, KeyCode.Space);
-        Keys(true, KeyCode.LeftShift);
+        Play.Press(true, KeyCode.LeftShift);
         Host.Run(1.5f);
         Assert.Equal(0f, thrusters[2].particles.emission.rateOverTimeMultiplier);
         Play.Mouse(5f, 0f);
         Assert.True(thrusters[2].particles.emission.rateOverTimeMultiplier > 0f);
         Assert.Equal(0f, thrusters[3].particles.emission.rateOverTimeMultiplier);
 
-        Keys(true, KeyCode.Space, KeyCode.LeftControl);
+        Play.Press(true, KeyCode.Space, KeyCode.LeftControl);
         Host.Run(1f);
-        Keys(false, KeyCode.Space, KeyCode.LeftControl, KeyCode.LeftShift);
+        Play.Press(false, KeyCode.Space, KeyCode.LeftControl, KeyCode.LeftShift);
         Assert.Equal(4f, player.VerticalVelocity, 2);
     }
 }

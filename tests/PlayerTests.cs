@@ -52,8 +52,7 @@ public class PlayerTests
         Assert.Equal(1f, player.transform.position.y, 2);
 
         stamina.Value = 5f;
-        Input.SetKey(KeyCode.S, true);
-        Input.SetKey(KeyCode.LeftShift, true);
+        Play.Press(true, KeyCode.S, KeyCode.LeftShift);
         Host.Frame();
         Assert.False(player.IsSprinting);
         Host.Run(0.25f);
@@ -61,8 +60,7 @@ public class PlayerTests
         Host.Run(1f);
         Assert.False(player.IsSprinting);
         Assert.Equal(0f, stamina.Value);
-        Input.SetKey(KeyCode.S, false);
-        Input.SetKey(KeyCode.LeftShift, false);
+        Play.Press(false, KeyCode.S, KeyCode.LeftShift);
         Host.Run(0.6f);
         Assert.Equal(0f, stamina.Value);
         Host.Run(1f);

@@ -98,9 +98,6 @@ namespace UnityEngine
     {
         public Collider collider { get; internal set; }
         public float distance { get; internal set; }
-        public Vector3 point { get; internal set; }
-        public Vector3 normal { get; internal set; }
-        public Transform transform => collider.transform;
     }
 
     public struct ContactPoint
@@ -167,7 +164,6 @@ namespace UnityEngine
             {
                 Bounds b = c.bounds;
                 float enter = float.MinValue, exit = float.MaxValue;
-                int enterAxis = 0;
                 for (int axis = 0; axis < 3; axis++)
                 {
                     if (Mathf.Abs(direction[axis]) < 1e-8f)
@@ -176,14 +172,12 @@ namespace UnityEngine
                         continue;
                     }
                     float t1 = (b.min[axis] - origin[axis]) / direction[axis], t2 = (b.max[axis] - origin[axis]) / direction[axis];
-                    if (Mathf.Min(t1, t2) > enter) { enter = Mathf.Min(t1, t2); enterAxis = axis; }
+                    enter = Mathf.Max(enter, Mathf.Min(t1, t2));
                     exit = Mathf.Min(exit, Mathf.Max(t1, t2));
                 }
                 if (enter < 0f || enter > exit || enter > nearest) continue;
                 nearest = enter;
-                Vector3 normal = Vector3.zero;
-                normal[enterAxis] = direction[enterAxis] > 0f ? -1f : 1f;
-                hitInfo = new RaycastHit { collider = c, distance = enter, point = origin + direction * enter, normal = normal };
+                hitInfo = new RaycastHit { collider = c, distance = enter };
             }
             return hitInfo.collider != null;
         }

@@ -1,7 +1,6 @@
 // Stand-in for the Unity engine: rendering, particle and post-processing types; they hold values only.
 using System;
 using System.Collections.Generic;
-using System.Reflection;
 using System.Runtime.CompilerServices;
 using UnityEngine.Rendering;
 
@@ -29,10 +28,8 @@ namespace UnityEngine
         public Material(Shader shader)
         {
             if (shader == null) throw new ArgumentNullException(nameof(shader));
-            this.shader = shader;
         }
 
-        public Shader shader { get; set; }
         public Texture mainTexture { get; set; }
         public Color color { get => GetColor(Shader.PropertyToID("_Color")); set => SetColor(Shader.PropertyToID("_Color"), value); }
 
@@ -59,31 +56,12 @@ namespace UnityEngine
 
     public class Texture2D : Texture
     {
-        readonly int width;
-        readonly Color[] pixels;
-        bool readable = true;
+        public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain) { }
 
-        public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain)
-        {
-            this.width = width;
-            pixels = new Color[width * height];
-        }
-
-        Color[] Writable() => readable ? pixels : throw new InvalidOperationException($"Texture '{name}' is not readable.");
-
-        public void SetPixel(int x, int y, Color color) => Writable()[y * width + x] = color;
-        public void SetPixels(Color[] colors) => colors.CopyTo(Writable(), 0);
-
-        public void SetPixels32(Color32[] colors)
-        {
-            Color[] target = Writable();
-            for (int i = 0; i < colors.Length; i++) target[i] = colors[i];
-        }
-
-        public void Apply(bool updateMipmaps, bool makeNoLongerReadable)
-        {
-            if (makeNoLongerReadable) readable = false;
-        }
+        public void SetPixel(int x, int y, Color color) { }
+        public void SetPixels(Color[] colors) { }
+        public void SetPixels32(Color32[] colors) { }
+        public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { }
     }
 
     public class Mesh : Object
@@ -459,10 +437,7 @@ namespace UnityEngine.Rendering
 
         public T Add<T>(bool overrides = false) where T : VolumeComponent, new()
         {
-            if (components.Exists(c => c is T)) throw new InvalidOperationException($"{typeof(T).Name} is already in the volume profile.");
             T component = CreateInstance<T>();
-            foreach (FieldInfo field in typeof(T).GetFields())
-                if (field.GetValue(component) is VolumeParameter parameter) parameter.overrideState = overrides;
             components.Add(component);
             return component;
         }
@@ -470,22 +445,12 @@ namespace UnityEngine.Rendering
 
     public class VolumeComponent : ScriptableObject { }
 
-    public abstract class VolumeParameter
-    {
-        public bool overrideState { get; set; }
-    }
-
-    public class VolumeParameter<T> : VolumeParameter
+    public class VolumeParameter<T>
     {
         public VolumeParameter(T value) { this.value = value; }
 
         public T value { get; set; }
-
-        public void Override(T x)
-        {
-            overrideState = true;
-            value = x;
-        }
+        public void Override(T x) => value = x;
     }
 }
 
