@@ -1,8 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using UnityEngine;
+using UnityEngine.UI;
 
 /// <summary>
 /// The host: loads the level, then plays it from commands on standard input, one a line, and
@@ -10,14 +12,19 @@ using UnityEngine;
 /// </summary>
 public static class Program
 {
+    // Keys and buttons pressed with `down`, held until `up`.
+    static readonly HashSet<string> down = new HashSet<string>();
+    static bool quitting;
+
     public static void Main()
     {
         CultureInfo.DefaultThreadCurrentCulture = CultureInfo.InvariantCulture;
         CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
+        Application.quitting += () => quitting = true;
         Level.Load();
         Console.WriteLine(Status());
         string line;
-        while ((line = Console.ReadLine()) != null)
+        while (!quitting && (line = Console.ReadLine()) != null)
         {
             string[] words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
             if (words.Length == 0) continue;
@@ -27,47 +34,82 @@ public static class Program
                 Run(words);
                 Console.WriteLine(Status());
             }
-            catch (Exception e) when (e is FormatException || e is ArgumentException || e is IndexOutOfRangeException)
+            catch (Exception e) when (e is FormatException || e is InvalidOperationException || e is IndexOutOfRangeException)
             {
-                Console.WriteLine($"? {line}: KEY[+KEY] [seconds], mouse DX DY, lmb [seconds], rmb, wait SECONDS, quit");
+                Console.WriteLine($"? {line}: KEY[+KEY] [seconds], down KEY[+KEY], up KEY[+KEY], mouse DX DY, lmb [seconds], rmb, " +
+                    "click NAME, slider NAME VALUE, wait SECONDS, quit");
             }
         }
     }
 
+    // Every name and number of a line is read before anything is pressed, so a refused line
+    // changes nothing.
     static void Run(string[] words)
     {
-        float seconds = words.Length > 1 && words[0] != "mouse" ? float.Parse(words[1]) : 0f;
         switch (words[0])
         {
             case "wait":
-                Host.Run(seconds);
+                Host.Run(Number(words[1], 0f));
                 break;
             case "mouse":
-                Input.SetAxis("Mouse X", float.Parse(words[1]));
-                Input.SetAxis("Mouse Y", float.Parse(words[2]));
+                float x = Number(words[1]), y = Number(words[2]);
+                Input.SetAxis("Mouse X", x);
+                Input.SetAxis("Mouse Y", y);
                 Host.Frame();
                 Input.SetAxis("Mouse X", 0f);
                 Input.SetAxis("Mouse Y", 0f);
                 break;
+            case "down":
+                string[] pressed = Keys(words[1]);
+                Press(pressed, true);
+                down.UnionWith(pressed);
+                break;
+            case "up":
+                string[] released = Keys(words[1]);
+                Press(released, false);
+                down.ExceptWith(released);
+                break;
+            case "click":
+                OnOpenCanvas<Button>(words[1]).onClick.Invoke();
+                break;
+            case "slider":
+                Scrollbar slider = OnOpenCanvas<Scrollbar>(words[1]);
+                slider.value = Number(words[2], 0f, 1f);
+                break;
             default:
-                string[] held = words[0].Split('+');
+                string[] held = Keys(words[0]);
+                float seconds = words.Length > 1 ? Number(words[1], 0f) : 0f;
                 Press(held, true);
                 Hold(seconds);
-                Press(held, false);
+                Press(held.Except(down).ToArray(), false);
                 break;
         }
         Host.Frame();
     }
 
-    // Keys by their KeyCode names; lmb and rmb are the mouse buttons.
-    static void Press(string[] names, bool pressed)
+    static float Number(string text, float min = float.MinValue, float max = float.MaxValue)
     {
-        foreach (string name in names)
+        float value = float.Parse(text);
+        return value >= min && value <= max ? value : throw new FormatException(text);
+    }
+
+    // Keys by their KeyCode names; lmb and rmb are the mouse buttons.
+    static string[] Keys(string names) => names.Split('+').Select(name => name == "lmb" || name == "rmb" ? name
+        : Enum.GetNames<KeyCode>().First(key => key.Equals(name, StringComparison.OrdinalIgnoreCase))).ToArray();
+
+    static void Press(string[] keys, bool pressed)
+    {
+        foreach (string key in keys)
         {
-            if (name == "lmb" || name == "rmb") Input.SetMouseButton(name == "lmb" ? 0 : 1, pressed);
-            else Input.SetKey(Enum.Parse<KeyCode>(name, true), pressed);
+            if (key == "lmb" || key == "rmb") Input.SetMouseButton(key == "lmb" ? 0 : 1, pressed);
+            else Input.SetKey(Enum.Parse<KeyCode>(key), pressed);
         }
     }
+
+    // A button or slider on the open canvas, by its name.
+    static T OnOpenCanvas<T>(string name) where T : Component =>
+        CanvasController.Instance.canvases.Where(canvas => canvas.activeSelf).SelectMany(canvas => canvas.GetComponentsInChildren<T>())
+            .First(control => control.name == name);
 
     static void Hold(float seconds)
     {
@@ -84,7 +126,7 @@ public static class Program
         if (player != null)
         {
             var stamina = (FillableVar)typeof(PlayerController).GetField("currentStamina", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(player);
-            text += $" pos={player.transform.position} stamina={stamina.Value:0}";
+            text += $" pos={player.transform.position} yaw={player.transform.rotation.eulerAngles.y:0.0} stamina={stamina.Value:0}";
         }
         if (oxygen != null)
         {

@@ -65,13 +65,13 @@ public class FlightTests
         Play.Level();
         Transform pivot = GameObject.Find("CameraBobPivot").transform;
         float highest = 0f;
-        Play.Press(true, KeyCode.W);
+        Play.Press(true, KeyCode.S);
         for (int frame = 0; frame < 60; frame++)
         {
             Host.Frame();
             highest = Mathf.Max(highest, Mathf.Abs(pivot.localPosition.y));
         }
-        Play.Press(false, KeyCode.W);
+        Play.Press(false, KeyCode.S);
         Assert.True(highest > 0.01f);
         Assert.InRange(Play.Find<AudioSource>("Footsteps").volume, 0.25f, 0.27f);
 

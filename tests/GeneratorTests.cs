@@ -17,10 +17,27 @@ public class GeneratorTests
         var quest = Play.Find<TMPro.TMP_Text>("Quest");
         bool complete = false;
         Object.FindObjectOfType<GeneratorGameManager>().onComplite.AddListener(() => complete = true);
+
+        // The first canister is carried in: picked up looking down, lifted by looking up, walked over the receiver.
+        Object.FindObjectOfType<PlayerController>().transform.position = new Vector3(-4.5f, 1f, 9f);
+        Play.Mouse(0f, -43f);
+        Input.SetMouseButton(0, true);
+        Host.Frame();
+        Play.Mouse(0f, 43f);
+        Play.Hold(0.3f, KeyCode.A);
+        Play.Hold(0.2f, KeyCode.W);
+        Input.SetMouseButton(0, false);
+        Host.Run(0.1f);
+        Assert.Equal(1, log.Count("Activation Sound plays Generator Start"));
+        Host.Run(1.6f);
+        Assert.Equal(0, log.Count("Running Sound plays Generator Loop"));
+        Host.Run(0.5f);
+        Assert.Equal(1, log.Count("Running Sound plays Generator Loop"));
+
         for (int i = 1; i <= 4; i++)
         {
             var generator = Play.Find<Generator>($"Generator {i}");
-            Refuel($"Fuel Canister {i}", generator);
+            if (i > 1) Refuel($"Fuel Canister {i}", generator);
             Assert.Null(GameObject.Find($"Fuel Canister {i}"));
             Assert.True(generator.IsActive);
             var green = generator.transform.Find("Green Button").GetComponent<InteractiveButton>();
@@ -38,9 +55,9 @@ public class GeneratorTests
         }
         Assert.StartsWith("Сообщение об эвакуации дошло", quest.text);
         Assert.NotNull(GameObject.Find("Green Lantern"));
+        Host.Run(1.5f);
         Assert.Equal(4, log.Count("Activation Sound plays Generator Start"));
         Assert.Equal(4, log.Count("Running Sound plays Generator Loop"));
-        Assert.True(log.Lines.FindIndex(l => l.Contains("Generator Start")) < log.Lines.FindIndex(l => l.Contains("Generator Loop")));
     }
 
     [Fact]

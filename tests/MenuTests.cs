@@ -23,6 +23,14 @@ public class MenuTests
         Assert.False(footsteps.isPlaying);
         Assert.False(music.isPlaying);
 
+        using var log = new Log();
+        GameObject.Find("Pause").transform.Find("Settings").GetComponent<Button>().onClick.Invoke();
+        Assert.Equal("Settings", canvases.GetActiveCanvas());
+        Assert.Equal(1, log.Count("Canvas Controller plays Click"));
+        Play.Hold(0f, KeyCode.Escape);
+        Host.Frame();
+        Assert.Equal("Pause", canvases.GetActiveCanvas());
+
         Play.Hold(0f, KeyCode.Escape);
         Host.Frame();
         Assert.Equal("", canvases.GetActiveCanvas());
@@ -32,21 +40,14 @@ public class MenuTests
         Assert.True(footsteps.isPlaying);
         Assert.True(music.isPlaying);
 
-        canvases.SetActiveCanvas("Settings");
-        Play.Hold(0f, KeyCode.Escape);
-        Assert.Equal("Pause", canvases.GetActiveCanvas());
-
         bool blocked = false;
         Play.Get<UnityEvent>(Play.Get<Array>(canvases, "binds").GetValue(0), "onBlock").AddListener(() => blocked = true);
         canvases.BlockAll();
         Host.Frame();
         Play.Hold(0f, KeyCode.Escape);
         Assert.True(blocked);
-        Assert.Equal("Pause", canvases.GetActiveCanvas());
+        Assert.Equal("", canvases.GetActiveCanvas());
 
-        using var log = new Log();
-        canvases.PlaySound("Click");
-        Assert.Equal(1, log.Count("Canvas Controller plays Click"));
         canvases.SetCursorVisible(false);
         canvases.SetCursorLockMode(CursorLockMode.Confined);
         Assert.False(Cursor.visible);
@@ -74,7 +75,6 @@ public class MenuTests
         Play.Level();
         AudioController music = Play.Find<AudioController>("Music Setting");
         music.scrollbar.value = 0f;
-        music.SetSoundLevel();
         Assert.True(music.audioMixer.GetFloat("Music", out float decibels));
         Assert.Equal(-80f, decibels, 3);
         Assert.Equal(0f, PlayerPrefs.GetFloat("Music"));
@@ -83,7 +83,6 @@ public class MenuTests
         music = Play.Find<AudioController>("Music Setting");
         Assert.Equal(0f, music.scrollbar.value);
         music.scrollbar.value = 1f;
-        music.SetSoundLevel();
         Assert.True(music.audioMixer.GetFloat("Music", out decibels));
         Assert.Equal(0f, decibels, 3);
 
@@ -100,10 +99,9 @@ public class MenuTests
         AudioController sensitivity = Play.Find<AudioController>("Sensative Setting");
         PlayerController player = UnityEngine.Object.FindObjectOfType<PlayerController>();
         sensitivity.scrollbar.value = 0.25f;
-        sensitivity.SetSoundLevel();
         Assert.Equal(0.5f, player.mouseSensitivity);
+        Assert.Equal(0.25f, PlayerPrefs.GetFloat("Sensative"));
         sensitivity.scrollbar.value = 0.5f;
-        sensitivity.SetSoundLevel();
         Assert.Equal(1f, player.mouseSensitivity);
     }
 

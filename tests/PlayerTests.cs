@@ -12,8 +12,8 @@ public class PlayerTests
         PlayerController player = Object.FindObjectOfType<PlayerController>();
         var body = player.GetComponent<CharacterController>();
 
-        Play.Hold(1f, KeyCode.W);
-        Assert.InRange(player.transform.position.z, 4.8f, 5.2f);
+        Play.Hold(1f, KeyCode.S);
+        Assert.InRange(player.transform.position.z, -5.2f, -4.8f);
 
         float z = player.transform.position.z;
         Play.Hold(1f, KeyCode.S, KeyCode.LeftShift);
@@ -27,7 +27,12 @@ public class PlayerTests
         Host.Run(0.5f);
         Assert.Equal(2f, body.height);
 
-        Host.Run(2f);
+        // The spare tank stops the player, stays where it lies and does not keep them from jumping.
+        Transform spare = GameObject.Find("Spare Ballon").transform;
+        Vector3 lying = spare.position;
+        Play.Hold(3f, KeyCode.W);
+        Assert.InRange(player.transform.position.z, 1.8f, 1.9f);
+        Assert.Equal(lying, spare.position);
         Play.Hold(0.3f, KeyCode.Space);
         Assert.True(player.transform.position.y > 1.5f);
         Assert.InRange(Stamina(player), 79f, 82f);

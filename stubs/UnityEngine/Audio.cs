@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine: audio. There is no speaker here, so every Play, PlayOneShot and
-// PlayScheduled writes one log line naming the object, the clip and the volume.
+// scheduled start writes one log line naming the object, the clip and the volume.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -29,6 +29,7 @@ namespace UnityEngine
     public class AudioSource : Behaviour
     {
         bool playing, paused;
+        double scheduled = -1;
         public AudioClip clip;
         public float volume = 1f, pitch = 1f, time, spatialBlend, dopplerLevel = 1f, minDistance = 1f, maxDistance = 500f;
         public bool loop, playOnAwake = true, ignoreListenerPause;
@@ -42,15 +43,17 @@ namespace UnityEngine
         {
             playing = true;
             paused = false;
+            scheduled = -1;
             Log(clip, volume);
         }
 
-        public void PlayScheduled(double time) => Play();
+        public void PlayScheduled(double time) => scheduled = time;
         public void PlayOneShot(AudioClip clip, float volumeScale = 1f) => Log(clip, volume * volumeScale);
 
         public void Stop()
         {
             playing = paused = false;
+            scheduled = -1;
             time = 0f;
         }
 
@@ -67,9 +70,12 @@ namespace UnityEngine
 
         internal override void OnEngineDisable() => Stop();
 
-        // Playback runs in real time; a clip that is not looped ends after its length.
+        // A scheduled clip starts when dspTime reaches its time. Playback runs in real time; a clip
+        // that is not looped ends after its length.
         internal static void Advance(float dt)
         {
+            foreach (AudioSource source in Object.FindObjectsOfType<AudioSource>().Where(s => s.scheduled >= 0 && AudioSettings.dspTime >= s.scheduled))
+                source.Play();
             foreach (AudioSource source in Object.FindObjectsOfType<AudioSource>().Where(s => s.isPlaying && s.clip != null))
             {
                 source.time += dt * Mathf.Abs(source.pitch);

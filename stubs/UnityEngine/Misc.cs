@@ -2,7 +2,10 @@
 // events and the script attributes.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
+using System.Linq;
+using System.Reflection;
 using System.Text.RegularExpressions;
 using UnityEngine.Events;
 
@@ -33,14 +36,39 @@ namespace UnityEngine
         public static void Quit() => quitting?.Invoke();
     }
 
+    // Kept between runs in a file of the user's, one "key<TAB>int|float<TAB>value" a line: read on
+    // first use, written when a value is set.
     public static class PlayerPrefs
     {
-        static readonly Dictionary<string, object> values = new Dictionary<string, object>();
+        static readonly string file = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "unity3d",
+            Assembly.GetEntryAssembly()?.GetName().Name ?? "Game", "prefs");
+        static Dictionary<string, object> values;
 
-        public static int GetInt(string key, int defaultValue = 0) => values.TryGetValue(key, out object v) && v is int i ? i : defaultValue;
-        public static float GetFloat(string key, float defaultValue = 0f) => values.TryGetValue(key, out object v) && v is float f ? f : defaultValue;
-        public static void SetInt(string key, int value) => values[key] = value;
-        public static void SetFloat(string key, float value) => values[key] = value;
+        public static int GetInt(string key, int defaultValue = 0) => Values.TryGetValue(key, out object v) && v is int i ? i : defaultValue;
+        public static float GetFloat(string key, float defaultValue = 0f) => Values.TryGetValue(key, out object v) && v is float f ? f : defaultValue;
+        public static void SetInt(string key, int value) => Set(key, value);
+        public static void SetFloat(string key, float value) => Set(key, value);
+
+        static Dictionary<string, object> Values
+        {
+            get
+            {
+                if (values != null) return values;
+                values = new Dictionary<string, object>();
+                if (File.Exists(file))
+                    foreach (string[] line in File.ReadAllLines(file).Select(line => line.Split('\t')).Where(line => line.Length == 3))
+                        values[line[0]] = line[1] == "int" ? int.Parse(line[2], CultureInfo.InvariantCulture) : (object)float.Parse(line[2], CultureInfo.InvariantCulture);
+                return values;
+            }
+        }
+
+        static void Set(string key, object value)
+        {
+            Values[key] = value;
+            Directory.CreateDirectory(Path.GetDirectoryName(file));
+            File.WriteAllLines(file, values.Select(pair =>
+                $"{pair.Key}\t{(pair.Value is int ? "int" : "float")}\t{Convert.ToString(pair.Value, CultureInfo.InvariantCulture)}"));
+        }
     }
 
     public static class Resources
@@ -100,6 +128,7 @@ namespace UnityEngine
 namespace UnityEngine.Events
 {
     public delegate void UnityAction();
+    public delegate void UnityAction<T0>(T0 arg0);
     public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
 
     [Serializable]
@@ -113,6 +142,19 @@ namespace UnityEngine.Events
         public void Invoke()
         {
             foreach (UnityAction call in listeners.ToArray()) call();
+        }
+    }
+
+    [Serializable]
+    public class UnityEvent<T0>
+    {
+        readonly List<UnityAction<T0>> listeners = new List<UnityAction<T0>>();
+
+        public void AddListener(UnityAction<T0> call) => listeners.Add(call);
+
+        public void Invoke(T0 arg0)
+        {
+            foreach (UnityAction<T0> call in listeners.ToArray()) call(arg0);
         }
     }
 }

@@ -1,6 +1,6 @@
 // Stand-in for the Unity engine: plain axis-aligned physics. Colliders are boxes in world space;
-// bodies fall, are pushed out of colliders that have no Rigidbody, and get collision and trigger
-// messages.
+// characters are stopped by every solid collider; bodies fall, are pushed out of colliders that
+// have no Rigidbody, and get collision and trigger messages.
 using System.Collections.Generic;
 using System.Linq;
 
@@ -129,9 +129,10 @@ namespace UnityEngine
             else { ignored.Remove((a, b)); ignored.Remove((b, a)); }
         }
 
-        // Colliders that push others out: solid, without a Rigidbody, and not ignored with `self`.
+        // Colliders that stop `self`: solid and not ignored with it. A character is stopped by bodies
+        // too; a body is pushed out only of colliders without a Rigidbody.
         internal static IEnumerable<Collider> Solids(Collider self) =>
-            All().Where(c => c != self && !c.isTrigger && c.attachedRigidbody == null && !ignored.Contains((self, c)));
+            All().Where(c => c != self && !c.isTrigger && (self is CharacterController || c.attachedRigidbody == null) && !ignored.Contains((self, c)));
 
         static bool Overlap(Bounds a, Bounds b) =>
             a.min.x < b.max.x && a.max.x > b.min.x && a.min.y < b.max.y && a.max.y > b.min.y && a.min.z < b.max.z && a.max.z > b.min.z;

@@ -1,6 +1,8 @@
-// Stand-in for the Unity engine: canvas, UI graphic and TextMeshPro types; they hold values only.
+// Stand-in for the Unity engine: canvas, UI graphic and TextMeshPro types; they hold values only,
+// but a Button raises onClick and a Scrollbar onValueChanged when its value changes.
 using System.Collections.Generic;
 using UnityEngine;
+using UnityEngine.Events;
 using UnityEngine.UI;
 
 namespace UnityEngine
@@ -45,7 +47,23 @@ namespace UnityEngine.UI
     {
         float current;
 
-        public float value { get => current; set => current = Mathf.Clamp01(value); }
+        public UnityEvent<float> onValueChanged { get; set; } = new UnityEvent<float>();
+
+        public float value
+        {
+            get => current;
+            set
+            {
+                if (current == Mathf.Clamp01(value)) return;
+                current = Mathf.Clamp01(value);
+                onValueChanged.Invoke(current);
+            }
+        }
+    }
+
+    public class Button : Behaviour
+    {
+        public UnityEvent onClick { get; set; } = new UnityEvent();
     }
 }
 
