@@ -60,14 +60,11 @@ public static class Program
                 Input.SetAxis("Mouse Y", 0f);
                 break;
             case "down":
-                string[] pressed = Keys(words[1]);
-                Press(pressed, true);
-                down.UnionWith(pressed);
-                break;
             case "up":
-                string[] released = Keys(words[1]);
-                Press(released, false);
-                down.ExceptWith(released);
+                string[] keys = Keys(words[1]);
+                Press(keys, words[0] == "down");
+                if (words[0] == "down") down.UnionWith(keys);
+                else down.ExceptWith(keys);
                 break;
             case "click":
                 OnOpenCanvas<Button>(words[1]).onClick.Invoke();

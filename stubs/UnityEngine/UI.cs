@@ -47,16 +47,17 @@ namespace UnityEngine.UI
     {
         float current;
 
-        public UnityEvent<float> onValueChanged { get; set; } = new UnityEvent<float>();
+        public UnityEvent onValueChanged { get; set; } = new UnityEvent();
 
         public float value
         {
             get => current;
             set
             {
-                if (current == Mathf.Clamp01(value)) return;
-                current = Mathf.Clamp01(value);
-                onValueChanged.Invoke(current);
+                float clamped = Mathf.Clamp01(value);
+                if (clamped == current) return;
+                current = clamped;
+                onValueChanged.Invoke();
             }
         }
     }
