@@ -137,8 +137,9 @@ public class CanvasController : MonoBehaviour
             return;
 
         // Requesting the canvas that is already open acts as a toggle: it falls back to the
-        // default canvas, or closes everything when no default is set.
-        if (name == GetActiveCanvas())
+        // default canvas, or closes everything when no default is set; the open default canvas
+        // stays open.
+        if (name == GetActiveCanvas() && name != defaultCanvas)
         {
             if (defaultCanvas != string.Empty)
                 SetActiveCanvas(defaultCanvas);
@@ -173,7 +174,7 @@ public class CanvasController : MonoBehaviour
 
             // If no canvas matched the requested name, the default canvas is opened instead, so an
             // unknown name cannot leave the UI empty while a default exists.
-            if (GetActiveCanvas() == string.Empty && defaultCanvas != string.Empty)
+            if (GetActiveCanvas() == string.Empty && defaultCanvas != string.Empty && name != defaultCanvas)
                 SetActiveCanvas(defaultCanvas);
         }
     }
@@ -263,9 +264,9 @@ public class CanvasController : MonoBehaviour
     public void LoadScene(string delay_scene)
     {
         // Expected format is "delay/scene", for example "0.5/MainMenu" to load MainMenu after half
-        // a second; float.Parse uses the current culture for the decimal separator.
+        // a second; a point or a comma separates the decimals, whatever the culture.
         string[] data = delay_scene.Split('/');
-        float delay = float.Parse(data[0]);
+        float delay = float.Parse(data[0].Replace(',', '.'), System.Globalization.CultureInfo.InvariantCulture);
         string sceneName = data[1];
 
         StartCoroutine(LoadScene_C(delay, sceneName));

@@ -25,7 +25,7 @@ public class GeneratorFuelTrigger : MonoBehaviour
         {
             if (item.CompareTag("fuel"))
             {
-                generator.TryActivate();
+                if (!generator.TryActivate()) return;
                 // Only the touching collider's GameObject is destroyed. If the tag sits on a
                 // parent, that parent stays.
                 Destroy(other.gameObject);

@@ -214,7 +214,7 @@ public class ThrusterController : MonoBehaviour
             var emission = t.particles.emission;
             emission.rateOverTimeMultiplier = t.baseRate * t.currentIntensity;
             if (t.audioSource != null)
-                t.audioSource.volume = t.currentIntensity / t.maxIntensity / 400;
+                t.audioSource.volume = t.currentIntensity / t.maxIntensity;
         }
     }
 

@@ -54,7 +54,7 @@ public class FlightTests
         Play.Hold(0f, KeyCode.Space);
         Play.Hold(0.5f, KeyCode.W, KeyCode.LeftShift);
         Assert.True(back.particles.emission.rateOverTimeMultiplier > 0f);
-        Assert.True(back.audioSource.volume > 0f);
+        Assert.InRange(back.audioSource.volume, 0.5f, 1f);
         Assert.Equal(0f, front.particles.emission.rateOverTimeMultiplier);
         Assert.Equal(0f, front.audioSource.volume);
     }

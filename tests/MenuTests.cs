@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using UnityEngine;
 using UnityEngine.Audio;
 using UnityEngine.Events;
@@ -61,7 +62,12 @@ public class MenuTests
         Assert.True(quit);
 
         PlayerController player = UnityEngine.Object.FindObjectOfType<PlayerController>();
+        CultureInfo culture = CultureInfo.CurrentCulture;
+        var commaCulture = (CultureInfo)CultureInfo.InvariantCulture.Clone();
+        commaCulture.NumberFormat.NumberDecimalSeparator = ",";
+        CultureInfo.CurrentCulture = commaCulture;
         canvases.LoadScene("0.5/Level");
+        CultureInfo.CurrentCulture = culture;
         Host.Run(0.45f);
         Assert.True(player != null);
         Host.Run(0.1f);
@@ -164,6 +170,14 @@ public class MenuTests
         Assert.Equal(1f, Time.timeScale);
         canvases.SetActiveCanvas("Nowhere");
         Assert.Equal("", canvases.GetActiveCanvas());
+        canvases.defaultCanvas = "Pause";
+        canvases.SetActiveCanvas("Pause");
+        canvases.SetActiveCanvas("Pause");
+        Assert.Equal("Pause", canvases.GetActiveCanvas());
+        canvases.defaultCanvas = "Nowhere";
+        canvases.SetActiveCanvas("Nowhere");
+        Assert.Equal("", canvases.GetActiveCanvas());
+        canvases.defaultCanvas = string.Empty;
 
         canvases.Win();
         canvases.SetActiveCanvas("Pause");
