@@ -116,7 +116,7 @@ public class PlayerController : MonoBehaviour
     /// </summary>
     void Start()
     {
-        AudioController.onScrollChange += IsMouseSensitivityChanged;
+        AudioController.onScrollChange += UpdateMouseSensitivity;
         characterController = GetComponent<CharacterController>();
         flightController = GetComponent<FlightController>();
         playerCamera = GetComponentInChildren<Camera>().transform;
@@ -176,14 +176,14 @@ public class PlayerController : MonoBehaviour
 
         float dt = Time.deltaTime;
 
-        bool included = characterController.isGrounded;
+        bool grounded = characterController.isGrounded;
 
         bool shiftInput = Input.GetKey(KeyCode.LeftShift);
 
         // Forced crouch keeps the player low under a ceiling even when Ctrl is released or the
         // player is airborne.
         bool forceCrouch = characterController.height < standHeight - 0.05f && !CanStandUp();
-        IsCrouching = (Input.GetKey(KeyCode.LeftControl) && included) || forceCrouch;
+        IsCrouching = (Input.GetKey(KeyCode.LeftControl) && grounded) || forceCrouch;
 
         float targetHeight = IsCrouching ? crouchHeight : standHeight;
         // Lerp by speed * dt approaches the target exponentially; the snap below stops it creeping
@@ -201,16 +201,16 @@ public class PlayerController : MonoBehaviour
         // Starting a sprint needs staminaToStartSprint, but an ongoing sprint continues until
         // stamina is nearly empty, avoiding on/off flicker at the threshold.
         bool hasStaminaForSprint = currentStamina.Value >= staminaToStartSprint || (IsSprinting && currentStamina.Value > 0.01f);
-        IsSprinting = included && shiftInput && !IsCrouching && isMoving && hasStaminaForSprint;
+        IsSprinting = grounded && shiftInput && !IsCrouching && isMoving && hasStaminaForSprint;
 
-        flightController.UpdateState(included, shiftInput);
+        flightController.UpdateState(grounded, shiftInput);
 
         // Grace timer lets the flight controller treat the first moments after a jump as
         // jump-driven rather than flight input.
         if (jumpGraceTimer > 0f)
             jumpGraceTimer -= dt;
 
-        if (included)
+        if (grounded)
         {
             float speed = moveSpeed;
             if (IsCrouching)
@@ -298,7 +298,7 @@ public class PlayerController : MonoBehaviour
         // never reads infinity.
         yawSpeed = dt > 0f ? yawDelta / dt : 0f;
 
-        flightController.UpdateCameraTilt(included, horizontalVelocity);
+        flightController.UpdateCameraTilt(grounded, horizontalVelocity);
 
         // Flight pitch is added on top of mouse pitch and the sum clamped short of ±90 to avoid
         // gimbal flip.
@@ -450,7 +450,7 @@ public class PlayerController : MonoBehaviour
         }
     }
 
-    void IsMouseSensitivityChanged()
+    void UpdateMouseSensitivity()
     {
         // The stored setting is doubled to get the sensitivity used by look input.
         mouseSensitivity = PlayerPrefs.GetFloat("Sensative") * 2;
@@ -458,7 +458,7 @@ public class PlayerController : MonoBehaviour
 
     void OnDestroy()
     {
-        AudioController.onScrollChange -= IsMouseSensitivityChanged;
+        AudioController.onScrollChange -= UpdateMouseSensitivity;
         if (movementAudioRoot != null)
         {
             Destroy(movementAudioRoot);
