@@ -72,10 +72,8 @@ public class OxygenHpController : MonoBehaviour
     {
         Instance = this;
         pc = GetComponent<PlayerController>();
-        Transform FirstObject = transform.Find("BallonsContainer/FirstBallon");
-        First = FirstObject.GetComponent<Ballon>();
-        Transform SecondObject = transform.Find("BallonsContainer/SecondBallon");
-        Second = SecondObject.GetComponent<Ballon>();
+        First = transform.Find("BallonsContainer/FirstBallon").GetComponent<Ballon>();
+        Second = transform.Find("BallonsContainer/SecondBallon").GetComponent<Ballon>();
     }
 
     // Update is called once per frame
@@ -90,7 +88,6 @@ public class OxygenHpController : MonoBehaviour
         }
 
         needToSpend = 1;
-        float spendTime = Time.deltaTime;
 
 
         for (int i = 0; i < Condition.Length; i++)
@@ -105,7 +102,7 @@ public class OxygenHpController : MonoBehaviour
         // Drain scales inversely with hp: at hp 50 a running player burns 2 * dt / 0.5 = 4 units
         // per second. hp is clamped to at least 10 in LateUpdate, so the divisor never reaches
         // zero.
-        needToSpend = needToSpend * spendTime / (hp.Value / 100);
+        needToSpend = needToSpend * Time.deltaTime / (hp.Value / 100);
 
         // Both tanks empty calls Dead every frame until something stops this component or resets
         // the tanks.
@@ -515,9 +512,9 @@ public class OxygenHpController : MonoBehaviour
             {
                 // Maps the pixel to the range -1..1 from the center; alpha is zero inside radius
                 // 0.45 and full at 1.35, so the corners (radius about 1.41) are fully red.
-                float R = y * 2f / (size - 1) - 1f;
-                float L = x * 2f / (size - 1) - 1f;
-                float r = Mathf.Sqrt(R * R + L * L);
+                float ny = y * 2f / (size - 1) - 1f;
+                float nx = x * 2f / (size - 1) - 1f;
+                float r = Mathf.Sqrt(ny * ny + nx * nx);
                 float alpha = Mathf.SmoothStep(0f, 1f, Mathf.InverseLerp(0.45f, 1.35f, r));
 
                 vignettePixels[x * size + y] = new Color32(
